@@ -27,8 +27,8 @@ namespace LsCollapsibleList.ScreenTemplates
         {
             //Create ContentItem
             ContentItem myGroup = host.AddContentItem(host.ScreenTabPagesContentItem, "Group", ContentItemKind.Group);
-            // There must at least be one screen info to allow the screen to be generated
-            if (null != host.PrimaryDataSourceProperty)
+            // The sections need a collection as screen info; a single entity root gets the group alone
+            if (host.PrimaryDataSourceProperty is ScreenCollectionProperty)
             {
                 // Get the screen PrimaryDataSourceProperty that this screen will be based off of
                 var primaryDataSourceProperty = (ScreenCollectionProperty)host.PrimaryDataSourceProperty;
@@ -667,8 +667,8 @@ namespace LsCollapsibleList.ScreenTemplates
 
                     // Build a function to help with SCREEN events
                     builderMain.Clear();
-                    // {2} puts the parent entity set name in a comment that heads this block of
-                    // parent handlers.
+                    // {2} puts the parent collection's screen property name in a comment that heads
+                    // this block of parent handlers.
                     builderMain.Append("{0}// {2}");
                     builderMain.Append("{0}");
                     // The "_execute" means this is the function that will be run
@@ -697,7 +697,7 @@ namespace LsCollapsibleList.ScreenTemplates
                     host.AddScreenCodeBehind(string.Format(builderMain.ToString(),
                         Environment.NewLine, // {0}
                         host.ScreenName, // {1}
-                        entitySetName, // {2}
+                        primaryDataSourceProperty.Name, // {2}
                         ChildCollectionPropertyName, // {3}
                         collectionDataType.Name, // {4}
                         relatedDataType.Name //{5}
@@ -740,7 +740,7 @@ namespace LsCollapsibleList.ScreenTemplates
                     host.AddScreenCodeBehind(string.Format(builderMain.ToString(),
                         Environment.NewLine, // {0}
                         host.ScreenName, // {1}
-                        entitySetName, // {2}
+                        primaryDataSourceProperty.Name, // {2}
                         ChildCollectionPropertyName, // {3}
                         collectionDataType.Name, // {4}
                         relatedDataType.Name, //{5}
@@ -802,7 +802,7 @@ namespace LsCollapsibleList.ScreenTemplates
                     host.AddScreenCodeBehind(string.Format(builderMain.ToString(),
                         Environment.NewLine, // {0}
                         host.ScreenName, // {1}
-                        entitySetName, // {2}
+                        primaryDataSourceProperty.Name, // {2}
                         ChildCollectionPropertyName, // {3}
                         collectionDataType.Name, // {4}
                         relatedDataType.Name //{5}

@@ -16,7 +16,7 @@ namespace ScreenDesignerStandIn
         private readonly StringBuilder codeBehind = new StringBuilder();
 
         /// <summary>The designer's part: the screen's name, its model, and the data sources the user chose.</summary>
-        public ScreenTemplateHost(string screenName, IModule module, ScreenCollectionProperty primaryDataSource,
+        public ScreenTemplateHost(string screenName, IModule module, ScreenPropertyBase primaryDataSource,
             IEnumerable<ScreenCollectionProperty> childCollections, IEnumerable<ScreenPropertyBase> parameters)
         {
             this.module = module;

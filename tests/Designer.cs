@@ -40,11 +40,11 @@ namespace LsCollapsibleList.Tests
             return module;
         }
 
-        /// <summary>Generates the screen "Screen" over Customers, with Orders as child collection where asked.</summary>
-        public static ScreenTemplateHost Generate(ModelModule module, bool withOrders = true, bool withPrimary = true, params ScreenPropertyBase[] parameters)
+        /// <summary>Generates the screen "Screen" over Customers, or over the primary given, with Orders as child collection where asked.</summary>
+        public static ScreenTemplateHost Generate(ModelModule module, bool withOrders = true, bool withPrimary = true, ScreenPropertyBase primary = null, params ScreenPropertyBase[] parameters)
         {
             var children = withOrders ? new[] { new ScreenCollectionProperty { Name = "Orders", PropertyType = "OrderCollection" } } : new ScreenCollectionProperty[0];
-            var primary = withPrimary ? new ScreenCollectionProperty { Name = "Customers", PropertyType = "CustomerCollection" } : null;
+            primary ??= withPrimary ? new ScreenCollectionProperty { Name = "Customers", PropertyType = "CustomerCollection" } : null;
             var host = new ScreenTemplateHost("Screen", module, primary, children, parameters);
             ((IScreenTemplate)Factories().Single().Value.CreateScreenTemplate()).Generate(host);
             return host;

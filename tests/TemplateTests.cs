@@ -1,4 +1,5 @@
 using Microsoft.LightSwitch.Designers.ScreenTemplates.Model;
+using Microsoft.LightSwitch.Model;
 using Microsoft.LightSwitch.Model.Storage;
 using System;
 using System.Diagnostics;
@@ -83,11 +84,14 @@ namespace LsCollapsibleList.Tests
         {
             var parameters = new[] { new ScreenProperty { Name = "MinimumId" }, new ScreenProperty { Name = "MaximumId" } };
 
-            var host = Generate(Model(), parameters: parameters);
+            var host = Generate(Model(), primary: new ScreenCollectionProperty { Name = "CustomersById", PropertyType = "CustomerCollection" }, parameters: parameters);
 
             var group = host.ScreenTabPagesContentItem.ChildItems.Single();
             Assert.Equal(new[] { "MinimumId", "MaximumId", "AddMainData", "Customer" }, group.ChildItems.Select(item => item.Name));
             Assert.Equal(parameters, group.ChildItems.Take(2).Select(item => item.BoundProperty));
+            // The script reaches the list under the query's screen property, not the entity set's name.
+            Assert.Contains("screen.Customer = screen.CustomersById.selectedItem;", host.ScreenCodeBehind);
+            Assert.DoesNotContain("screen.Customers.", host.ScreenCodeBehind);
         }
 
         [Fact]
@@ -107,11 +111,15 @@ namespace LsCollapsibleList.Tests
         [Fact]
         public void RulesOfGenerate()
         {
-            // No primary data source: the group alone.
-            var bare = Generate(Model(), withPrimary: false);
-            Assert.Empty(bare.ScreenTabPagesContentItem.ChildItems.Single().ChildItems);
-            Assert.Empty(bare.ScreenDialogPagesContentItem.ChildItems);
-            Assert.Equal("", bare.ScreenCodeBehind);
+            // No primary data source, or a single entity, which RootDataSource allows: the group alone.
+            var module = Model();
+            var customer = module.GlobalItems.OfType<IEntityType>().Single(type => type.Name == "Customer");
+            foreach (var bare in new[] { Generate(module, withPrimary: false), Generate(module, primary: new ScreenProperty { Name = "Customer", DataType = customer }) })
+            {
+                Assert.Empty(bare.ScreenTabPagesContentItem.ChildItems.Single().ChildItems);
+                Assert.Empty(bare.ScreenDialogPagesContentItem.ChildItems);
+                Assert.Equal("", bare.ScreenCodeBehind);
+            }
 
             // A parent type without Id: no NestedElements, but the sections' script all the same.
             var noId = Generate(Model(customerHasId: false));
