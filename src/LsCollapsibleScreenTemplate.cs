@@ -431,7 +431,7 @@ namespace LsCollapsibleList.ScreenTemplates
                     builderMain.Append("{0}    // Wrap contents in a collapsible section");
                     // LastSectionOpened lives on myapp, so it outlasts this screen instance. It
                     // defaults to 0, which leaves every section collapsed unless one has the
-                    // stored Id.
+                    // stored Id. Editing or adding a child stores the Id of its section.
                     builderMain.Append("{0}    if (myapp.LastSectionOpened == undefined) {{");
                     builderMain.Append("{0}        myapp.LastSectionOpened = 0;");
                     builderMain.Append("{0}    }};");
@@ -635,6 +635,7 @@ namespace LsCollapsibleList.ScreenTemplates
                     // Fetches the child with the given Id, assigns it to the child screen property
                     // and opens the child popup.
                     builderMain.Append("{0}function edit{3}_{1}(entityId, {4}Id ) {{");
+                    builderMain.Append("{0}    myapp.LastSectionOpened = {4}Id;");
                     builderMain.Append("{0}    // Create a filter");
                     builderMain.Append("{0}    var int32 = ':Int32';");
                     // For entityId 12, the filter is "(Id eq 12)", which yields at most one
@@ -719,6 +720,7 @@ namespace LsCollapsibleList.ScreenTemplates
                     // generated set{4} method.
                     builderMain.Append("{0}    SelectedEntity = new myapp.{5}();");
                     builderMain.Append("{0}    SelectedEntity.set{4}(screen.{2}.selectedItem);");
+                    builderMain.Append("{0}    myapp.LastSectionOpened = screen.{2}.selectedItem.Id;");
                     builderMain.Append("{0}    _screen.{6} = SelectedEntity;");
                     builderMain.Append("{0}    _screen.showPopup('{5}Popup');");
                     builderMain.Append("{0}}};");
@@ -791,7 +793,7 @@ namespace LsCollapsibleList.ScreenTemplates
                     builderMain.Append("{0}        }}");
                     builderMain.Append("{0}    }}, function fail(e) {{");
                     builderMain.Append("{0}        // Show the error.");
-                    builderMain.Append("{0}        msls.showMessageBox(e, {{ title: 'Error' }}).then(function () {{");
+                    builderMain.Append("{0}        msls.showMessageBox(e.message, {{ title: 'Error' }}).then(function () {{");
                     builderMain.Append("{0}            // Discard Changes");
                     builderMain.Append("{0}            _screen.details.dataWorkspace.ApplicationData.details.discardChanges();");
                     builderMain.Append("{0}        }});");
