@@ -28,10 +28,9 @@ namespace LsCollapsibleList.ScreenTemplates
             //Create ContentItem
             ContentItem myGroup = host.AddContentItem(host.ScreenTabPagesContentItem, "Group", ContentItemKind.Group);
             // The sections need a collection as screen info; a single entity root gets the group alone
-            if (host.PrimaryDataSourceProperty is ScreenCollectionProperty)
+            // Get the screen PrimaryDataSourceProperty that this screen will be based off of
+            if (host.PrimaryDataSourceProperty is ScreenCollectionProperty primaryDataSourceProperty)
             {
-                // Get the screen PrimaryDataSourceProperty that this screen will be based off of
-                var primaryDataSourceProperty = (ScreenCollectionProperty)host.PrimaryDataSourceProperty;
                 // Element type of the primary collection. Its Name becomes the parent popup name,
                 // a screen property name and the {4} placeholder in every generated script.
                 var collectionDataType = host.FindGlobalModelItem<ISequenceType>(primaryDataSourceProperty.PropertyType).ElementType;
@@ -39,7 +38,7 @@ namespace LsCollapsibleList.ScreenTemplates
                 // The same element type read as an entity type, which is needed to reach its
                 // Properties and its Module. The "as" cast yields null when the element is not an
                 // entity type.
-                IEntityType collectionDataTypeType = host.FindGlobalModelItem<ISequenceType>(primaryDataSourceProperty.PropertyType).ElementType as IEntityType;
+                IEntityType collectionDataTypeType = collectionDataType as IEntityType;
 
                 // Get a handle to our table/view
                 var entitySetName = ((IGlobalItem)collectionDataTypeType).Module.GlobalItems
@@ -66,13 +65,10 @@ namespace LsCollapsibleList.ScreenTemplates
 
                     // Get a handle to our table/view
                     // Note this should only be one of the "related" classes
-                    var parentRelatedEntitySetName = ((IGlobalItem)relatedDataType).Module.GlobalItems
+                    ChildCollectionPropertyName = ((IGlobalItem)relatedDataType).Module.GlobalItems
                         .OfType<IEntityContainerDefinition>()
                         .SelectMany(entityContainer => entityContainer.EntitySets)
                         .Single(ds => ds.EntityType == relatedDataType).Name;
-
-                    // Get the name of the dataclass
-                    ChildCollectionPropertyName = parentRelatedEntitySetName;
                 }
 
                 // Each query parameter of the primary source gets its own content item in the top
@@ -83,9 +79,8 @@ namespace LsCollapsibleList.ScreenTemplates
                     // empty.
                     foreach (var displayPropertiesPP in host.PrimaryDataSourceParameterProperties)
                     {
-                        // The returned item is not used further. The call only places the
-                        // parameter on the screen.
-                        ContentItem ParameterQueryEntry = host.AddContentItem(myGroup, displayPropertiesPP.Name , displayPropertiesPP);
+                        // The call only places the parameter on the screen.
+                        host.AddContentItem(myGroup, displayPropertiesPP.Name , displayPropertiesPP);
                     }
                 }
 
@@ -132,11 +127,11 @@ namespace LsCollapsibleList.ScreenTemplates
                     // Screen property for a single parent entity. The parent popup binds to it,
                     // and AddMainData, EditMainData and DeleteDataMain read and write it through
                     // screen.{4}.
-                    ScreenPropertyBase screenObject1 = host.AddScreenProperty(collectionDataType, ((INamedItem)collectionDataType).Name);
+                    ScreenPropertyBase screenObject1 = host.AddScreenProperty(collectionDataType, collectionDataType.Name);
                     
                     // Screen property for a single child entity. Its actual name is kept because
                     // the host may adjust it, and the script refers to it as {6}.
-                    ScreenPropertyBase screenObject2 = host.AddScreenProperty(relatedDataType, ((INamedItem)relatedDataType).Name);
+                    ScreenPropertyBase screenObject2 = host.AddScreenProperty(relatedDataType, relatedDataType.Name);
                     ChildCollectionRelatedPropertyName = screenObject2.Name;
 
                     // The Edit and Add buttons of each section sit side by side in this columns
@@ -369,7 +364,6 @@ namespace LsCollapsibleList.ScreenTemplates
                     var builderMain = new StringBuilder();
 
                     // Create any variables which can be reused in our method
-                    builderMain.Clear();
                     // Every appended piece starts with {0}, which is Environment.NewLine, so each
                     // script statement lands on its own line. Literal JavaScript braces are
                     // doubled because the text goes through string.Format.
