@@ -38,34 +38,34 @@ namespace LsCollapsibleList.ScreenTemplates
                 // The same element type read as an entity type, which is needed to reach its
                 // Properties and its Module. The "as" cast yields null when the element is not an
                 // entity type.
-                IEntityType collectionDataTypeType = collectionDataType as IEntityType;
+                IEntityType collectionEntityType = collectionDataType as IEntityType;
 
                 // Get a handle to our table/view
-                var entitySetName = ((IGlobalItem)collectionDataTypeType).Module.GlobalItems
+                var entitySetName = ((IGlobalItem)collectionEntityType).Module.GlobalItems
                     .OfType<IEntityContainerDefinition>()
                     .SelectMany(entityContainer => entityContainer.EntitySets)
-                    .Single(ds => ds.EntityType == collectionDataTypeType).Name;
+                    .Single(ds => ds.EntityType == collectionEntityType).Name;
 
 
                 // These stay null or empty unless at least one child collection is chosen. Every
                 // step that reads them sits inside the same Count > 0 check.
                 IDataType relatedDataType = null;
-                string ChildCollectionPropertyName = "";
-                string ChildCollectionRelatedPropertyName = "";
+                string childEntitySetName = "";
+                string childScreenPropertyName = "";
                 // Get the dataclass to be used as a relationship in the screen object
                 // Will be used only to filter the related data
                 if (host.ChildCollectionProperties.Count > 0)
                 {
                     // Only the first selected child collection is used. Any further child
                     // collections are ignored.
-                    var parentRelatedDataClass = (ScreenCollectionProperty)host.ChildCollectionProperties[0];
+                    var childCollectionProperty = (ScreenCollectionProperty)host.ChildCollectionProperties[0];
                     // Single throws unless exactly one entity set across the module's containers
                     // holds this type. The parent lookup above follows the same rule.
-                    relatedDataType = host.FindGlobalModelItem<ISequenceType>(parentRelatedDataClass.PropertyType).ElementType;
+                    relatedDataType = host.FindGlobalModelItem<ISequenceType>(childCollectionProperty.PropertyType).ElementType;
 
                     // Get a handle to our table/view
                     // Note this should only be one of the "related" classes
-                    ChildCollectionPropertyName = ((IGlobalItem)relatedDataType).Module.GlobalItems
+                    childEntitySetName = ((IGlobalItem)relatedDataType).Module.GlobalItems
                         .OfType<IEntityContainerDefinition>()
                         .SelectMany(entityContainer => entityContainer.EntitySets)
                         .Single(ds => ds.EntityType == relatedDataType).Name;
@@ -77,10 +77,10 @@ namespace LsCollapsibleList.ScreenTemplates
                 {
                     // The loop adds one item per parameter. Nothing is added when the set is
                     // empty.
-                    foreach (var displayPropertiesPP in host.PrimaryDataSourceParameterProperties)
+                    foreach (var parameterProperty in host.PrimaryDataSourceParameterProperties)
                     {
                         // The call only places the parameter on the screen.
-                        host.AddContentItem(myGroup, displayPropertiesPP.Name , displayPropertiesPP);
+                        host.AddContentItem(myGroup, parameterProperty.Name , parameterProperty);
                     }
                 }
 
@@ -92,11 +92,11 @@ namespace LsCollapsibleList.ScreenTemplates
                     // tnd forces the edit dialog to be shown
                     ScreenMethod AddDataMain = host.AddScreenMethod("AddMainData");
                     // Create a call expression for the AddData method
-                    var callExpression2 = host.CreateCallExpression(AddDataMain.Id);
+                    var callExpressionAddMain = host.CreateCallExpression(AddDataMain.Id);
                     // Create a Chain expression for the call expression
-                    var chainExpression2 = host.CreateChainExpression(callExpression2);
+                    var chainExpressionAddMain = host.CreateChainExpression(callExpressionAddMain);
                     // Create an expression tree using the chain expression
-                    ScreenExpressionTree expressionTreeMain = new ScreenExpressionTree { Body = chainExpression2 };
+                    ScreenExpressionTree expressionTreeMain = new ScreenExpressionTree { Body = chainExpressionAddMain };
                     // The method name "AddMainData" must match the generated AddMainData_execute
                     // function below, or the Tap has no handler at runtime. The same pairing holds
                     // for every command added in this method.
@@ -112,14 +112,14 @@ namespace LsCollapsibleList.ScreenTemplates
 
                 // The primary collection is bound here and shown as a list. Each row of that list
                 // is a parent section.
-                ContentItem addModel = host.AddContentItem(
+                ContentItem parentList = host.AddContentItem(
                     myGroup, collectionDataType.Name, host.PrimaryDataSourceProperty);
                 // The List view is what produces one ParentRowsLayout per parent row. The
                 // generated ParentRowsLayout_postRender hooks that group by its name.
-                addModel.View = "Microsoft.LightSwitch.MobileWeb:List";
+                parentList.View = "Microsoft.LightSwitch.MobileWeb:List";
 
                 // This group is the container for BOTH collections
-                ContentItem parentGroup = host.AddContentItem(addModel, "ParentRowsLayout", ContentItemKind.Group);
+                ContentItem parentRowsGroup = host.AddContentItem(parentList, "ParentRowsLayout", ContentItemKind.Group);
 
                 // Only do this is we have Child collections to display
                 if (host.ChildCollectionProperties.Count > 0)
@@ -127,20 +127,20 @@ namespace LsCollapsibleList.ScreenTemplates
                     // Screen property for a single parent entity. The parent popup binds to it,
                     // and AddMainData, EditMainData and DeleteDataMain read and write it through
                     // screen.{4}.
-                    ScreenPropertyBase screenObject1 = host.AddScreenProperty(collectionDataType, collectionDataType.Name);
+                    ScreenPropertyBase parentScreenProperty = host.AddScreenProperty(collectionDataType, collectionDataType.Name);
                     
                     // Screen property for a single child entity. Its actual name is kept because
                     // the host may adjust it, and the script refers to it as {6}.
-                    ScreenPropertyBase screenObject2 = host.AddScreenProperty(relatedDataType, relatedDataType.Name);
-                    ChildCollectionRelatedPropertyName = screenObject2.Name;
+                    ScreenPropertyBase childScreenProperty = host.AddScreenProperty(relatedDataType, relatedDataType.Name);
+                    childScreenPropertyName = childScreenProperty.Name;
 
                     // The Edit and Add buttons of each section sit side by side in this columns
                     // group.
-                    ContentItem parentGroup1= host.AddContentItem(parentGroup, "ChildColumsLayout", ContentItemKind.Group);
-                    parentGroup1.View = "Microsoft.LightSwitch.MobileWeb:ColumnsLayout";
+                    ContentItem childColumnsGroup= host.AddContentItem(parentRowsGroup, "ChildColumsLayout", ContentItemKind.Group);
+                    childColumnsGroup.View = "Microsoft.LightSwitch.MobileWeb:ColumnsLayout";
 
                     // The value is passed as the string "false", not as a bool.
-                    host.SetControlPropertyValue(parentGroup1, "Microsoft.LightSwitch.MobileWeb:RootGroup", "CompactMargins", "false");
+                    host.SetControlPropertyValue(childColumnsGroup, "Microsoft.LightSwitch.MobileWeb:RootGroup", "CompactMargins", "false");
 
 
                     /****** ADD "EDIT MAIN" BUTTON ********/
@@ -150,19 +150,19 @@ namespace LsCollapsibleList.ScreenTemplates
                         // Add a "EDIT" button which forces the edit dialog to be shown
                         ScreenMethod EditDataMain = host.AddScreenMethod("EditMainData");
                         // Create a call expression for the EditMainData method
-                        var callExpression3 = host.CreateCallExpression(EditDataMain.Id);
+                        var callExpressionEditMain = host.CreateCallExpression(EditDataMain.Id);
                         // Create a Chain expression for the call expression
-                        var chainExpression3 = host.CreateChainExpression(callExpression3);
+                        var chainExpressionEditMain = host.CreateChainExpression(callExpressionEditMain);
                         // Create an expression tree using the chain expression
-                        ScreenExpressionTree expressionTree3Main = new ScreenExpressionTree { Body = chainExpression3 };
+                        ScreenExpressionTree expressionTreeEditMain = new ScreenExpressionTree { Body = chainExpressionEditMain };
                         // Edit is placed inside each parent row, so tapping it also selects that
                         // row. EditMainData_execute then reads screen.{2}.selectedItem.
-                        ContentItem editDataButtonMain = host.AddContentItem(parentGroup1, "EditMainData", ContentItemKind.Command);
+                        ContentItem editDataButtonMain = host.AddContentItem(childColumnsGroup, "EditMainData", ContentItemKind.Command);
                         host.SetDisplayName(editDataButtonMain, "Edit");
                         //Set the Tap event on the button to the above expression tree
                         host.SetControlPropertyExpressionTree(editDataButtonMain,
                             "Microsoft.LightSwitch.MobileWeb:RootControl",
-                            "Tap", expressionTree3Main);
+                            "Tap", expressionTreeEditMain);
                     }
 
 
@@ -180,7 +180,7 @@ namespace LsCollapsibleList.ScreenTemplates
                         ScreenExpressionTree expressionTree = new ScreenExpressionTree { Body = chainExpression };
                         // This Add is also per row. AddData_execute uses the row's selected parent
                         // as the owner of the new child.
-                        ContentItem addDataButton = host.AddContentItem(parentGroup1, "AddData", ContentItemKind.Command);
+                        ContentItem addDataButton = host.AddContentItem(childColumnsGroup, "AddData", ContentItemKind.Command);
                         host.SetDisplayName(addDataButton, "Add");
                         //Set the Tap event on the button to the above expression tree
                         host.SetControlPropertyExpressionTree(addDataButton, 
@@ -190,35 +190,35 @@ namespace LsCollapsibleList.ScreenTemplates
 
                     // Holds the NestedElements value. Its custom render fills it with the
                     // section's children.
-                    ContentItem childGroup1= host.AddContentItem(parentGroup, "ChildRowsLayout", ContentItemKind.Group);
-                    childGroup1.View = "Microsoft.LightSwitch.MobileWeb:RowsLayout";
+                    ContentItem childRowsGroup= host.AddContentItem(parentRowsGroup, "ChildRowsLayout", ContentItemKind.Group);
+                    childRowsGroup.View = "Microsoft.LightSwitch.MobileWeb:RowsLayout";
 
-                    // Check that we have an Id for collectionDataTypeType
+                    // Check that we have an Id for collectionEntityType
                     // to use for the query
-                    var cmd = (from p in collectionDataTypeType.Properties
+                    var idProperty = (from p in collectionEntityType.Properties
                               where p.Name.ToLower() == "id"
                               select p).FirstOrDefault();
 
                     // This guard covers only the NestedElements item. The script below is
                     // generated either way.
-                    if (cmd != null)
+                    if (idProperty != null)
                     {
                         // Binds the value to the parent's Id. At runtime, NestedElements_render
                         // receives that Id as contentItem.value.
-                        var displayPropertyChainComparison1 = host.CreateChainExpression(host.CreateMemberExpression(
-                            collectionDataTypeType.Name + "/Properties[Id]"));
+                        var parentIdExpression = host.CreateChainExpression(host.CreateMemberExpression(
+                            collectionEntityType.Name + "/Properties[Id]"));
 
                         // The name "NestedElements" must match the generated NestedElements_render
                         // function.
-                        ContentItem customElementRow = host.AddContentItem(childGroup1,
+                        ContentItem nestedElementsItem = host.AddContentItem(childRowsGroup,
                             "NestedElements", // This is the name of the value that gets passed
                             ContentItemKind.Value,
-                            displayPropertyChainComparison1,
-                            cmd.PropertyType );
+                            parentIdExpression,
+                            idProperty.PropertyType );
 
                         // A custom control view is needed so that the _render function, rather
                         // than a default control, draws the value.
-                        customElementRow.View = "Microsoft.LightSwitch.MobileWeb:ValueCustomControl";
+                        nestedElementsItem.View = "Microsoft.LightSwitch.MobileWeb:ValueCustomControl";
                     }
 
                     
@@ -229,16 +229,16 @@ namespace LsCollapsibleList.ScreenTemplates
                     // Column group of the parent popup's buttons. Save, Delete and Cancel are
                     // added into it in that order.
                     ContentItem popUpDetailButtonsPopUp = host.AddContentItem(
-                        myDetailPopUpDialog, screenObject1.Name + " buttons", ContentItemKind.Group);
+                        myDetailPopUpDialog, parentScreenProperty.Name + " buttons", ContentItemKind.Group);
                     popUpDetailButtonsPopUp.View = "Microsoft.LightSwitch.MobileWeb:ColumnsLayout";
 
                     /****** ADD "SAVE" BUTTON ********/
                     // Add the Save button for the Edit Popup
                     // Create a call expression for the SaveDataMain method
-                    ScreenMethod saveEditButtonMain = host.AddScreenMethod("SaveDataMain");
+                    ScreenMethod saveDataMain = host.AddScreenMethod("SaveDataMain");
                     // SaveDataMain_execute calls SaveMainChanges, which reloads the whole parent
                     // list after saving.
-                    var callExpressionSave = host.CreateCallExpression(saveEditButtonMain.Id);
+                    var callExpressionSave = host.CreateCallExpression(saveDataMain.Id);
                     // Create a Chain expression for the call expression
                     var chainExpressionSave = host.CreateChainExpression(callExpressionSave);
                     // Create an expression tree using the chain expression
@@ -268,24 +268,24 @@ namespace LsCollapsibleList.ScreenTemplates
 
                     /****** ADD "CANCEL" BUTTON ********/
                     // Create a call expression for the CancelData method
-                    ScreenMethod CancelButtonMain = host.AddScreenMethod("CancelData");
+                    ScreenMethod cancelData = host.AddScreenMethod("CancelData");
                     // CancelData discards every pending change in the data workspace, not only the
                     // popup's entity.
-                    var callExpressionCancel = host.CreateCallExpression(CancelButtonMain.Id);
+                    var callExpressionCancel = host.CreateCallExpression(cancelData.Id);
                     // Create a Chain expression for the call expression
                     var chainExpressionCancel = host.CreateChainExpression(callExpressionCancel);
                     // Create an expression tree using the chain expression
                     ScreenExpressionTree expressionTreeCancelMain = new ScreenExpressionTree { Body = chainExpressionCancel };
                     // The same "CancelData" method serves both popups. Only one screen method is
                     // created for it.
-                    ContentItem CancelBoxtonMain = host.AddContentItem(popUpDetailButtonsPopUp, "CancelData", ContentItemKind.Command);
-                    host.SetDisplayName(CancelBoxtonMain, "Cancel");
-                    host.SetControlPropertyExpressionTree(CancelBoxtonMain,
+                    ContentItem CancelButtonMain = host.AddContentItem(popUpDetailButtonsPopUp, "CancelData", ContentItemKind.Command);
+                    host.SetDisplayName(CancelButtonMain, "Cancel");
+                    host.SetControlPropertyExpressionTree(CancelButtonMain,
                         "Microsoft.LightSwitch.MobileWeb:RootControl",
                         "Tap", expressionTreeCancelMain);
 
                     // Show the fields of the main entity on its popup
-                    ContentItem mainDetails = host.AddContentItem(myDetailPopUpDialog, screenObject1.Name, screenObject1);
+                    ContentItem mainDetails = host.AddContentItem(myDetailPopUpDialog, parentScreenProperty.Name, parentScreenProperty);
                     // Shows the parent's fields as rows beneath the popup buttons.
                     mainDetails.View = "Microsoft.LightSwitch.MobileWeb:RowsLayout";
                     // Expands the entity into its individual field items, so the popup shows
@@ -299,7 +299,7 @@ namespace LsCollapsibleList.ScreenTemplates
                     // Column group of the child popup's buttons. The popup name {5}Popup must
                     // match the name passed to showPopup in the script.
                     ContentItem popUpRelatedButtonsPopUp = host.AddContentItem(
-                        myRelatedPopUpDialog, screenObject2.Name + " buttons", ContentItemKind.Group);
+                        myRelatedPopUpDialog, childScreenProperty.Name + " buttons", ContentItemKind.Group);
                     popUpRelatedButtonsPopUp.View = "Microsoft.LightSwitch.MobileWeb:ColumnsLayout";
 
                     /****** ADD "SAVE" BUTTON ********/
@@ -347,7 +347,7 @@ namespace LsCollapsibleList.ScreenTemplates
                         "Tap", expressionTreeCancelMain);
 
                     // Show the fields of the related entity on its popup
-                    ContentItem relatedDetails = host.AddContentItem(myRelatedPopUpDialog, screenObject2.Name, screenObject2);
+                    ContentItem relatedDetails = host.AddContentItem(myRelatedPopUpDialog, childScreenProperty.Name, childScreenProperty);
                     // Shows the child's fields as rows beneath the child popup buttons.
                     relatedDetails.View = "Microsoft.LightSwitch.MobileWeb:RowsLayout";
                     // Expands the child entity into individual field items, in the same way as the
@@ -397,7 +397,7 @@ namespace LsCollapsibleList.ScreenTemplates
                         Environment.NewLine, // {0}
                         host.ScreenName, // {1}
                         entitySetName, // {2}
-                        ChildCollectionPropertyName, // {3}
+                        childEntitySetName, // {3}
                         collectionDataType.Name, // {4}
                         relatedDataType.Name //{5}
                         ));
@@ -473,7 +473,7 @@ namespace LsCollapsibleList.ScreenTemplates
                         Environment.NewLine, // {0}
                         host.ScreenName, // {1}
                         entitySetName, // {2}
-                        ChildCollectionPropertyName, // {3}
+                        childEntitySetName, // {3}
                         collectionDataType.Name, // {4}
                         relatedDataType.Name //{5}
                         ));
@@ -618,7 +618,7 @@ namespace LsCollapsibleList.ScreenTemplates
                         Environment.NewLine, // {0}
                         host.ScreenName, // {1}
                         entitySetName, // {2}
-                        ChildCollectionPropertyName, // {3}
+                        childEntitySetName, // {3}
                         collectionDataType.Name, // {4}
                         relatedDataType.Name //{5}
                         ));
@@ -653,10 +653,10 @@ namespace LsCollapsibleList.ScreenTemplates
                         Environment.NewLine, // {0}
                         host.ScreenName, // {1}
                         entitySetName, // {2}
-                        ChildCollectionPropertyName, // {3}
+                        childEntitySetName, // {3}
                         collectionDataType.Name, // {4}
                         relatedDataType.Name, //{5}
-                        ChildCollectionRelatedPropertyName //{6}
+                        childScreenPropertyName //{6}
                         ));
 
 
@@ -693,7 +693,7 @@ namespace LsCollapsibleList.ScreenTemplates
                         Environment.NewLine, // {0}
                         host.ScreenName, // {1}
                         primaryDataSourceProperty.Name, // {2}
-                        ChildCollectionPropertyName, // {3}
+                        childEntitySetName, // {3}
                         collectionDataType.Name, // {4}
                         relatedDataType.Name //{5}
                         ));
@@ -737,10 +737,10 @@ namespace LsCollapsibleList.ScreenTemplates
                         Environment.NewLine, // {0}
                         host.ScreenName, // {1}
                         primaryDataSourceProperty.Name, // {2}
-                        ChildCollectionPropertyName, // {3}
+                        childEntitySetName, // {3}
                         collectionDataType.Name, // {4}
                         relatedDataType.Name, //{5}
-                        ChildCollectionRelatedPropertyName //{6}
+                        childScreenPropertyName //{6}
                         ));
 
 
@@ -799,7 +799,7 @@ namespace LsCollapsibleList.ScreenTemplates
                         Environment.NewLine, // {0}
                         host.ScreenName, // {1}
                         primaryDataSourceProperty.Name, // {2}
-                        ChildCollectionPropertyName, // {3}
+                        childEntitySetName, // {3}
                         collectionDataType.Name, // {4}
                         relatedDataType.Name //{5}
                         ));
